@@ -73,9 +73,8 @@ namespace ConsLib
         public static char ColumnMarginCharacter { get { return colMarChar; } set { colMarChar = value; } }
         public static int IndentLevelSize { get { return levSize; } set { levSize = value; setIndent(); } }
         public static int MinIndentLevel  { get { return minLevel; }  set {
-            // The setter clamps the minimum to 1..maxLevel, so through this property level 0 can
-            // no longer be the minimum. The initial value is 0.
-            minLevel = value < 1 ? 1 : (value > maxLevel ? maxLevel : value);  setIndent(); } }
+            // The minimum is clamped to 0..maxLevel. The initial value is 0.
+            minLevel = value < 0 ? 0 : (value > maxLevel ? maxLevel : value);  setIndent(); } }
         public static int MaxIndentLevel { get { return maxLevel; }  set {
             // The maximum is capped at 32 and never drops below the current minimum.
             maxLevel = value > 32 ? 32 : (value < minLevel ? minLevel : value);  setIndent(); } }
@@ -1298,7 +1297,7 @@ namespace ConsLib
         }
 
         /// <summary>
-        /// Gets the full path a dated folder (appended to the basePath specified), with the DateTime.Now
+        /// Gets the full path a dated folder (appended to the basePath specified), with the date dt
         /// as '_yyyy-MM-dd' appended after the baseFolderName & an ending backslash, possibly emptying
         /// an existing dated folder, or making a new one, with no sub-directories...
         /// </summary>
@@ -1312,7 +1311,7 @@ namespace ConsLib
             // The result has the form basePath + '\\' + baseFolderName + date in fileDateFormat +
             // '\\'. Running again on the same day reuses and empties the same folder.
             endPathWithBackslash( ref basePath );
-            basePath = basePath + baseFolderName + System.DateTime.Now.ToString(fileDateFormat) +
+            basePath = basePath + baseFolderName + dt.ToString(fileDateFormat) +
                        Cns.backslash;
 
             // An existing dated folder is emptied of files and subfolders, and its path is still

@@ -223,8 +223,8 @@ namespace ConsLib
             CommandLineFlagArg fDef = null;
 
             // first, identify this as some type of command-line flag argument (/xxx[:content])
-            if (this.fArgs == null && !this.parseSimpleArg(arg))
-                return -1;
+            if (this.fArgs == null)
+                return this.parseSimpleArg(arg) ? x : -1;
 
             // now sort out the flag string (and any content)
             flagContent = null;
