@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Xml;
 
@@ -620,9 +621,13 @@ namespace ConsLib
             else
             {
                 // This branch runs only if waiting was cleared without the timer being disposed.
-                // It stops the timer and reports the end on its behalf.
-                if (waitTimer != null) { waitTimer.Dispose(); waitTimer = null; }
-                ReportOperationEnd(opName + " run completed.", true, true);
+                // It stops the timer and reports the end on its behalf; a callback that finds the
+                // timer already disposed by a stop call reports nothing.
+                if (waitTimer != null)
+                {
+                    waitTimer.Dispose(); waitTimer = null;
+                    ReportOperationEnd(opName + " run completed.", true, true);
+                }
             }
         }
 
@@ -634,11 +639,13 @@ namespace ConsLib
         {
             if (waitTimer != null)
             {
-                // waiting is cleared here, so the Report call below reaches the console again.
-                waitTimer.Dispose(); waitTimer = null; waiting = false;
+                waitTimer.Dispose(); waitTimer = null;
                 System.Console.SetCursorPosition(cursorLeft, cursorTop);
                 System.Console.WriteLine(" ");
             }
+            // waiting is cleared here, also when waitForProcess set it without a timer, so the
+            // Report call below reaches the console again.
+            waiting = false;
             // The failure is written at the current indent, using the saved operation name.
             Report(errStr + "Operation '" + opName + "' failed!");
         }
@@ -671,10 +678,11 @@ namespace ConsLib
         {
             if (waitTimer != null)
             {
-                waitTimer.Dispose(); waitTimer = null; waiting = false;
+                waitTimer.Dispose(); waitTimer = null;
                 System.Console.SetCursorPosition(cursorLeft, cursorTop);
                 System.Console.WriteLine(" ");
             }
+            waiting = false;
             // A null msg prints only the elapsed-time line.
             ReportOperationEnd(msg, true, true);    // prints to console & log
         }
@@ -741,15 +749,23 @@ namespace ConsLib
             if (logFileIsOpen) log.WriteLine(waitingMsg); // write beginning of msg to log-file before waiting...
 
             // The saved position is just after the message, where the rotation characters are
-            // drawn.
-            cursorLeft = System.Console.CursorLeft;
-            cursorTop = System.Console.CursorTop;
+            // drawn. When output is redirected, the cursor cannot be read.
+            if (!piped)
+            {
+                cursorLeft = System.Console.CursorLeft;
+                cursorTop = System.Console.CursorTop;
+            }
             rotation = 0;
             bool success = false;
             // Process.Start can throw for a bad file spec. Nothing here catches it, so the
-            // exception reaches the caller with waiting still true.
+            // exception reaches the caller with waiting still true; runProcess reports it, and
+            // the error report clears waiting.
             using (Process proc = Process.Start(procInfo))
             {
+                // Redirected output is read and dropped, so the process cannot block on a full
+                // pipe.
+                if (procInfo.RedirectStandardOutput) proc.BeginOutputReadLine();
+                if (procInfo.RedirectStandardError) proc.BeginErrorReadLine();
                 // When output is redirected, the cursor cannot be moved, so the wait has no time
                 // limit and shows no rotation.
                 if (piped)
@@ -785,15 +801,16 @@ namespace ConsLib
                     System.Console.SetCursorPosition(cursorLeft, cursorTop);
                     System.Console.WriteLine(" ");
                 }
-                // ExitCode is read while the process object is still open, before Close.
-                if (proc.ExitCode == 0) success = true;
+                // A process still running after the wait counts as failed. ExitCode is read only
+                // once it has exited, while the process object is still open, before Close.
+                if (proc.HasExited && proc.ExitCode == 0) success = true;
                 proc.Close();
             }
 
             // waiting is cleared before reporting, so the WriteLine and ReportError calls below
             // reach the console.
             waiting = false;
-            System.Console.SetCursorPosition(cursorLeft, cursorTop);
+            if (!piped) System.Console.SetCursorPosition(cursorLeft, cursorTop);
             System.Console.WriteLine(" ");
 
             if (success) // report within the same (but completed) line as above...
@@ -818,9 +835,9 @@ namespace ConsLib
         {
             // The prefix "--  " is 4 characters long, so the dots pad msg out to the line end. For
             // example, with lineLen 80, curIndent 4 and an item of 20 characters, msg is padded
-            // with dots on the left to 52 characters.
+            // with dots on the left to 52 characters. An item too long for the line gets no dots.
             WriteLine(emptyStr.PadRight(curIndent) + procPrefix + item +
-                            msg.PadLeft(lineLen - 4 - curIndent - item.Length, '.'), true, true);
+                            msg.PadLeft(Math.Max(0, lineLen - 4 - curIndent - item.Length), '.'), true, true);
         }
 
 
@@ -1156,19 +1173,19 @@ namespace ConsLib
             startInfo.UseShellExecute = false;
             startInfo.WorkingDirectory = workingDir;
 
-            // With reportWait, the wait is delegated and the redirected streams are never read.
-            // timeoutSeconds is used as the approximate number of rotation seconds.
-            if (reportWait) // then report the start, etc
-                return waitForProcess(startInfo, procName, runningMsg, timeoutSeconds);
             bool success = false;
             try
             {
+                // With reportWait, the wait is delegated and the redirected streams are read and
+                // dropped. timeoutSeconds is used as the approximate number of rotation seconds.
+                if (reportWait) // then report the start, etc
+                    return waitForProcess(startInfo, procName, runningMsg, timeoutSeconds);
                 using (Process process = Process.Start(startInfo))
                 {
-                    // Both streams are read to the end before the timed wait, so these reads block
-                    // until the process closes them.
-                    string exeError = process.StandardError.ReadToEnd();
-                    string exeOutput = process.StandardOutput.ReadToEnd();
+                    // Both streams are read to the end on their own tasks, so neither pipe can fill
+                    // and block the process, and the timed wait below applies.
+                    Task<string> exeError = process.StandardError.ReadToEndAsync();
+                    Task<string> exeOutput = process.StandardOutput.ReadToEndAsync();
 
                     // The timeout is in milliseconds. For example, 300 seconds becomes 300000 ms.
                     process.WaitForExit((timeoutSeconds * 1000));     // limited time for exit run in seconds
@@ -1181,8 +1198,8 @@ namespace ConsLib
                         else
                         {
                             string errMsg = Path.GetFileName(exeSpec) + " run failed!\r\n   (args: " + arguments + ")";
-                            if (exeOutput.Length > 0) errMsg += "\r\n   " + exeOutput; // not ideal, but consistent...
-                            if (exeError.Length > 0) errMsg += "\r\n   " + exeError;
+                            if (exeOutput.Result.Length > 0) errMsg += "\r\n   " + exeOutput.Result; // not ideal, but consistent...
+                            if (exeError.Result.Length > 0) errMsg += "\r\n   " + exeError.Result;
                             // Flags 5 put a single line above and below the failure text.
                             WriteError(errMsg, 5);
                         }
@@ -1409,10 +1426,9 @@ namespace ConsLib
         /// <returns>A string with the output sample: such as "2 hours, 15 minutes, 45 seconds"</returns>
         public static string formatTimeSpan(TimeSpan ts)
         {
-            // Only the Hours, Minutes and Seconds components are used. For example, 2:15:45 gives
-            // "2 hours, 15 minutes, 45 seconds", 71 seconds gives "1 minutes, 11 seconds", and 5
-            // seconds gives "5 seconds".
-            int h = ts.Hours, m = ts.Minutes, s = ts.Seconds;
+            // Whole days count as hours. For example, 2:15:45 gives "2 hours, 15 minutes, 45
+            // seconds", 71 seconds gives "1 minutes, 11 seconds", and 5 seconds gives "5 seconds".
+            int h = (int)ts.TotalHours, m = ts.Minutes, s = ts.Seconds;
             if (h > 0)
                 return h.ToString() + hourStr + m.ToString("00") + minuteStr + s.ToString("00") + secondStr;
             else if (m > 0)

@@ -143,8 +143,11 @@ namespace ConsLib
             {
                 Console.WriteLine(string.Concat("Argument #", (x + 1).ToString(), ": ", args[x]));
 
-                // An empty string in args throws here, since index 0 is read without a length
-                // check.
+                if (args[x].Length == 0)
+                {
+                    Cns.ReportCmdLnError("Illegal command-line argument: ''.", this.helpType);
+                    return false;
+                }
                 argChar = args[x][0];
                 if (argChar == '>' || argChar == '<' || argChar == '|')
                 {

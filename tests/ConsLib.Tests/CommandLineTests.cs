@@ -51,6 +51,7 @@ namespace ConsLib.Tests
             Assert.False(Parse("/out:a", "s", "bad"));
             Assert.False(Parse("/out"));
             Assert.False(Parse("/"));
+            Assert.False(Parse(""));
             Assert.False(Parse("/v", "/out:a", "src"));
 
             string text = console.ToString();
@@ -63,6 +64,7 @@ namespace ConsLib.Tests
             Assert.Contains("  Command-Line ERROR: Handler failed for the command-line argument: 'bad'.", text);
             Assert.Contains("  Command-Line ERROR: Could not find the content associated with the '/out' argument.", text);
             Assert.Contains("  Command-Line ERROR: Illegal command-line argument: '/'.", text);
+            Assert.Contains("  Command-Line ERROR: Illegal command-line argument: ''.", text);
             Assert.Contains("  Command-Line ERROR: Unrecognized flag argument: '/v'.", text);
 
             CommandLine once = new CommandLine(0, 1, Cns.CmdLnHelpOption.ErrorMessageOnly);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using System.Xml;
 using ConsLib;
 using Xunit;
@@ -9,7 +10,7 @@ namespace ConsLib.Tests
     public class FilesAndProcessesTests : CnsTest
     {
         [Fact]
-        public void RunProcessReportsExitCodeOutputTimeOutAndBadProgram()
+        public async Task RunProcessReportsExitCodeOutputTimeOutAndBadProgram()
         {
             Assert.True(Cns.runProcess("/bin/sh", "-c \"echo fine\"", dir, "sh", null, 10, false));
             Assert.Equal("", console.ToString());
@@ -24,8 +25,12 @@ namespace ConsLib.Tests
             Assert.StartsWith("  ERROR: missing run threw an exception...\r\n      (arguments: )\r\n    Reason: ", console.ToString());
 
             console.GetStringBuilder().Clear();
-            Assert.False(Cns.runProcess("/bin/sh", "-c \"exec >&- 2>&-; sleep 3\"", dir, "sh", null, 1, false));
+            Assert.False(Cns.runProcess("/bin/sh", "-c \"sleep 3\"", dir, "sh", null, 1, false));
             Assert.StartsWith("  ERROR: sh run timed out...\r\n   (args: ", console.ToString());
+
+            Task<bool> bigOutput = Task.Run(() => Cns.runProcess("/bin/sh", "-c \"head -c 100000 /dev/zero\"", dir, "sh", null, 10, false));
+            Assert.Same(bigOutput, await Task.WhenAny(bigOutput, Task.Delay(20000)));
+            Assert.True(await bigOutput);
         }
 
         [Fact]
@@ -38,12 +43,19 @@ namespace ConsLib.Tests
             Assert.False(Cns.waiting);
             Cns.piped = false;
             Assert.True(Cns.runProcess("/bin/sh", "-c \"sleep 1\"", dir, "sleeper", "Sleeping...", 10, true));
+            Assert.False(Cns.runProcess("/bin/sh", "-c \"sleep 3\"", dir, "sleeper", null, 1, true));
+            Assert.False(Cns.waiting);
+            Assert.True(Cns.runProcess("/bin/sh", "-c \"head -c 100000 /dev/zero\"", dir, "writer", null, 2, true));
+            Assert.False(Cns.runProcess(dir + "/missing", "", dir, "missing", null, 10, true));
+            Assert.False(Cns.waiting);
 
             string text = console.ToString();
             Assert.StartsWith("        Running shell...  " + Lines(" ", "           (shell operation took: 0 seconds)")
                               + "        ...starting shell...  " + Lines(" ", "  ERROR: shell run failed!"), text);
             Assert.Contains("        Sleeping...  |/", text);
             Assert.Contains(Lines(" ") + "           (sleeper operation took: ", text);
+            Assert.Contains("  ERROR: sleeper run failed!", text);
+            Assert.Contains("  ERROR: missing run threw an exception...", text);
             Assert.StartsWith(Lines("        Running shell...  ", "           (shell operation took: 0 seconds)",
                                     "        ...starting shell...  ", "  ERROR: shell run failed!"), CloseLog());
         }

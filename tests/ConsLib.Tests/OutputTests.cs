@@ -188,12 +188,13 @@ namespace ConsLib.Tests
             Cns.ReportOperationEnd(null, true, false);
             Cns.ReportTotalElapsedTime(true, true);
             Cns.ReportProcessProgress("item", "ok");
+            Cns.ReportProcessProgress(new string('x', 90), "ok");
 
             string text = console.ToString();
             Assert.StartsWith("\r\n" + banner + "Program started at: ", text);
             Assert.EndsWith(Lines("        ...starting Sort  operation...", "  Sorted.", "          (0 seconds)",
                                   "          (0 seconds)", "  Total elapsed time: 0 seconds",
-                                  "  --  item" + "ok".PadLeft(70, '.')), text);
+                                  "  --  item" + "ok".PadLeft(70, '.'), "  --  " + new string('x', 90) + "ok"), text);
             Assert.Equal(banner, CloseLog().Substring(0, banner.Length));
 
             Assert.Equal("2 hours, 05 minutes, 09 seconds", Cns.formatTimeSpan(new TimeSpan(2, 5, 9)));
