@@ -465,21 +465,21 @@ namespace ConsLib
             // 8 a double line after. If both bits of a pair are set, the single line wins. For
             // example, 5 gives a single line above and below, and 8 gives only a double line
             // below.
-            if ((flags & 3) > 0) // we have some line before the message...
-                System.Console.WriteLine((flags & 1) > 0 ? singleLine() : doubleLine());
+            if ((flags & LINE_BEFORE_MASK) > 0) // we have some line before the message...
+                System.Console.WriteLine((flags & SINGLE_LINE_BEFORE_FLAG) > 0 ? singleLine() : doubleLine());
             // The error always goes to the console, regardless of waiting, because the wait was
             // already stopped above.
             System.Console.WriteLine(errorMsg);                            // always print the error message
-            if ((flags & 12) > 0) // we have some line below the message...
-                System.Console.WriteLine((flags & 4) > 0 ? singleLine() : doubleLine());
+            if ((flags & LINE_AFTER_MASK) > 0) // we have some line below the message...
+                System.Console.WriteLine((flags & SINGLE_LINE_AFTER_FLAG) > 0 ? singleLine() : doubleLine());
 
             if (logFileIsOpen)   // send core output to a log-file, if it is open
             {
-                if ((flags & 3) > 0) // we have some line before the message...
-                    log.WriteLine((flags & 1) > 0 ? singleLine() : doubleLine());
+                if ((flags & LINE_BEFORE_MASK) > 0) // we have some line before the message...
+                    log.WriteLine((flags & SINGLE_LINE_BEFORE_FLAG) > 0 ? singleLine() : doubleLine());
                 log.WriteLine(errorMsg);
-                if ((flags & 12) > 0) // we have some line below the message...
-                    log.WriteLine((flags & 4) > 0 ? singleLine() : doubleLine());
+                if ((flags & LINE_AFTER_MASK) > 0) // we have some line below the message...
+                    log.WriteLine((flags & SINGLE_LINE_AFTER_FLAG) > 0 ? singleLine() : doubleLine());
 
                 // The log is flushed after each error so that the message survives if the program
                 // ends abruptly.
@@ -943,7 +943,7 @@ namespace ConsLib
         public static void ReportError(string msg)
         {
             // Flag 8 puts a double line below the message and none above.
-            WriteError(errStr + msg, 8 );
+            WriteError(errStr + msg, DOUBLE_LINE_AFTER_FLAG);
         }
         public static void ReportProblem(string msg)
         {
@@ -960,14 +960,14 @@ namespace ConsLib
             if (helpForm == CmdLnHelpOption.ErrorMessageOnly)
                 WriteLine(ErrMsg, true, true);
             else if (helpForm == CmdLnHelpOption.ErrMsgPlusBottomLine)
-                WriteError(ErrMsg, 8);
+                WriteError(ErrMsg, DOUBLE_LINE_AFTER_FLAG);
             else if (helpForm == CmdLnHelpOption.ShowHowToGetHelp)
             {
                 // The separator before the help hint goes to the console only. The hint itself
                 // goes through WriteError, so it also reaches the log.
                 WriteLine(ErrMsg, true, true);
                 WriteLine(singleLine(), true, false);
-                WriteError(getHelpStr, 8);
+                WriteError(getHelpStr, DOUBLE_LINE_AFTER_FLAG);
             }
             else
             {
@@ -985,7 +985,7 @@ namespace ConsLib
             if (waiting) stopWaitingOperationFailed();
             // The exception text follows on its own line after "Reason:", and a double line goes
             // below.
-            WriteError(errStr + msg + ReasonStr + eMsg,  8 );
+            WriteError(errStr + msg + ReasonStr + eMsg, DOUBLE_LINE_AFTER_FLAG);
         }
         public static void ReportProblemException(string msg, string eMsg)
         {
@@ -1015,7 +1015,7 @@ namespace ConsLib
             WriteLine(fileErrStr + Msg);
             // The location line goes through WriteError, so a double line follows it and the log
             // is flushed.
-            WriteError("  (on line " + curLineNum + " of '" +  curFileName + "').", 8);
+            WriteError("  (on line " + curLineNum + " of '" +  curFileName + "').", DOUBLE_LINE_AFTER_FLAG);
         }
 
         public static void ShowBanner(string leftSide, string rightSide, bool onConsole, bool inLogFile)
@@ -1094,7 +1094,7 @@ namespace ConsLib
         {
             // The default is 1 (created), used when no destination file exists yet to compare
             // with.
-            int retFlag = 1;                 // added, if no destination file to compare to
+            int retFlag = createValue;       // added, if no destination file to compare to
             string fName = Path.GetFileName(srcFile);
             endPathWithBackslash(ref destFolder);
             string destFile = destFolder + fName;    
@@ -1108,29 +1108,29 @@ namespace ConsLib
                 try{ File.Copy(srcFile, destFile, true); }
                 catch (Exception Oops) {
                     ReportException("Could not copy file '" + fName + "' to '" + destFolder + "';", Oops.Message);
-                    return -2; // error value
+                    return errorValue;
                 }
             }
             // The result is reported as a dotted column: the name starts at position 8 and is
             // padded with '.' to 60, followed by the status.
-            string doIt = retFlag == 0 ? "(already up to date)." : 
-                          retFlag == 1 ? "was added." : retFlag == 2 ? "was updated." : "Error!";
+            string doIt = retFlag == noActValue ? "(already up to date)." : 
+                          retFlag == createValue ? "was added." : retFlag == updateValue ? "was updated." : "Error!";
             TwoColumnWrite( 8, fName, 60, '.', doIt, true, true );
             return retFlag;
         }
 
         public static int IsSrcFileNewer( string srcFile, string destFile, string fName) // srcFile : destFile
         {
-            int retFlag = 0;
+            int retFlag = noActValue;
             if (File.Exists(destFile))    // ignore borderline cases in both...
             {
                 // A time before 1900 is treated as unreadable. File.GetLastWriteTime returns a
                 // 1601 date instead of throwing when the file is missing.
                 DateTime minDt = new DateTime(1900, 1, 1);
                 DateTime srcDt = File.GetLastWriteTime(srcFile); // could be error if files in use & locked
-                if (srcDt < minDt) { ReportError("Couldn't get the date of source-file '" + fName + "'!"); return -2; }
+                if (srcDt < minDt) { ReportError("Couldn't get the date of source-file '" + fName + "'!"); return errorValue; }
                 DateTime destDt = File.GetLastWriteTime(destFile); // could be error if files in use & locked
-                if (destDt < minDt) { ReportError("Couldn't get the date of destination file '" + fName + "'!"); return -2; }
+                if (destDt < minDt) { ReportError("Couldn't get the date of destination file '" + fName + "'!"); return errorValue; }
                     
                 // The source must be more than 4 seconds newer. Timestamp differences of a few
                 // seconds between file systems do not count. For example, a 3-second difference
@@ -1138,10 +1138,10 @@ namespace ConsLib
                 if (srcDt > destDt)    // if src is more than 4 seconds later than destination, then copy...
                 {
                     TimeSpan age = srcDt - destDt;
-                    if (age.TotalSeconds > 4) retFlag = 2;  // to copy to destination, use retFlag...
+                    if (age.TotalSeconds > 4) retFlag = updateValue;  // to copy to destination, use retFlag...
                 }
             }
-            else retFlag = 1;  // no destination file...
+            else retFlag = createValue;  // no destination file...
             return retFlag  ;
         }
 
@@ -1201,7 +1201,7 @@ namespace ConsLib
                             if (exeOutput.Result.Length > 0) errMsg += "\r\n   " + exeOutput.Result; // not ideal, but consistent...
                             if (exeError.Result.Length > 0) errMsg += "\r\n   " + exeError.Result;
                             // Flags 5 put a single line above and below the failure text.
-                            WriteError(errMsg, 5);
+                            WriteError(errMsg, SINGLE_LINE_BEFORE_FLAG + SINGLE_LINE_AFTER_FLAG);
                         }
                     }
                     else
