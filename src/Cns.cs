@@ -572,13 +572,11 @@ namespace ConsLib
             procStart = DateTime.Now;
             opName = operationName;
 
-            // This local hides the static waiting field, which is why the flag below is set as
-            // Cns.waiting.
-            string waiting = emptyStr.PadRight(curIndent + 6) + operationName + "   ";
+            string waitingMsg = emptyStr.PadRight(curIndent + 6) + operationName + "   ";
             // The log gets the start line now, because nothing is written to the log while the
             // spinner runs.
-            if (logFileIsOpen) log.WriteLine(waiting); // write beginning to the log-file before waiting
-            System.Console.Write(waiting);
+            if (logFileIsOpen) log.WriteLine(waitingMsg); // write beginning to the log-file before waiting
+            System.Console.Write(waitingMsg);
 
             if (!piped)
             {   // the piped flag is set in the InitializeCns method
@@ -589,7 +587,7 @@ namespace ConsLib
                 rotation = 0;
                 // waiting must be true before the timer starts. Otherwise the first callback,
                 // which runs immediately with a 0 due time, would take the "finished" branch.
-                Cns.waiting = true;
+                waiting = true;
                 // The callback runs on a thread-pool thread: first at once, then about every 249
                 // ms. Four steps make roughly one turn per second.
                 waitTimer = new System.Threading.Timer(Wait, null, 0, 249);
@@ -1038,22 +1036,22 @@ namespace ConsLib
             // total-time reports agree.
             if (startTime == DateTime.MinValue) startTime = System.DateTime.Now;
             string userInfo = "Run by " + Environment.UserName + " on " + startTime.ToString(fullDateFormat) + ".";
-            StringBuilder doubleLine = new StringBuilder();
-            doubleLine.Append(Cns.doubleLine());
-            doubleLine.Append(newLn);
-            doubleLine.Append(leftSide);
+            StringBuilder banner = new StringBuilder();
+            banner.Append(doubleLine());
+            banner.Append(newLn);
+            banner.Append(leftSide);
             // The right text is padded so it ends exactly at lineLen. For example, with lineLen 80
             // and a left side of 30 characters, it is padded to 50. A left side longer than
             // lineLen makes the pad width negative, and PadLeft then throws.
-            doubleLine.Append(rightSide.PadLeft(lineLen - leftSide.Length, ' '));
-            doubleLine.Append(newLn);
+            banner.Append(rightSide.PadLeft(lineLen - leftSide.Length, ' '));
+            banner.Append(newLn);
             // This centers the user line. With lineLen 80 and a 40-character string, it pads to
             // 60, leaving 20 spaces on the left.
-            doubleLine.Append((userInfo.PadLeft((lineLen + userInfo.Length) / 2)));
-            doubleLine.Append(newLn);
-            doubleLine.Append(singleLine());
-            doubleLine.Append(newLn);
-            return doubleLine.ToString();
+            banner.Append(userInfo.PadLeft((lineLen + userInfo.Length) / 2));
+            banner.Append(newLn);
+            banner.Append(singleLine());
+            banner.Append(newLn);
+            return banner.ToString();
         }
 
         /// <summary>
