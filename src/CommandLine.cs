@@ -141,7 +141,7 @@ namespace ConsLib
             // cycle through all arguments, using the <command-line> definitions to parse and qualify them
             for (x = 0; x < args.Length; x++)
             {
-                Console.WriteLine(string.Concat("Argument #", (x + 1).ToString(), ": ", args[x]));
+                Console.WriteLine("Argument #" + (x + 1).ToString() + ": " + args[x]);
 
                 if (args[x].Length == 0)
                 {

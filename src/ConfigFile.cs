@@ -537,7 +537,7 @@ namespace ConsLib
 
 				ConfigPath cfgPath = new ConfigPath();
 				cfgPath.id = id;
-				cfgPath.envVar = Cns.getXmlAttribute(xNode, "envVar");			// If the string represents an environment variable, get its value.
+				cfgPath.envVar = Cns.getXmlAttribute(xNode, envVarStr);			// If the string represents an environment variable, get its value.
 
 				if (cfgPath.envVar != null)
 					cfgPath.path = Cns.getStringEnvironmentVariable(cfgPath.envVar, cfgPath.path);
