@@ -282,7 +282,7 @@ namespace ConsLib
         /// <summary>
         /// Opens a log file to which log output will be sent (if the log file is not already open).
         /// </summary>
-        /// <param name="logFilePath">the dirPath to the log-file, can literally end in "\\"or not.</param>
+        /// <param name="logFilePath">the path to the log-file, can literally end in "\\"or not.</param>
         /// <param name="logFileName">a name for the log-file.</param>
         /// <returns>Returns false if logFilePath is invalid or can't be created, or if the log file cannot
         /// be created.  Returns true if the log-file is already open, or if the logfile can be created.</returns>
@@ -851,7 +851,7 @@ namespace ConsLib
             WriteLine(emptyStr.PadRight(colMargin, colMarChar) + col_A.PadRight(colWidth[0], colChar[0]) + col_B,
                             toConsole, toLog);
         }
-        // indented by specified dirPath, column_A left padded by colWidth and the aChar fill-char to outlive A-B dirPath at...
+        // indented by the specified leftMargin, col_A right-padded to width_A with the AB fill-char to align col_B...
         public static void TwoColumnWrite(int leftMargin, string col_A, int width_A, char AB, string col_B,
                                           bool toConsole, bool toLog)
         {
@@ -868,7 +868,7 @@ namespace ConsLib
             WriteLine(emptyStr.PadRight(colMargin, colMarChar) + col_A.PadRight(colWidth[0], colChar[0]) + 
                         col_B.PadRight(colWidth[1], colChar[1]) + col_C, toConsole, toLog);
         }
-        // all are indented by specifed dirPath, with 'X'_width and the 'XY' fill-char to localize at the end of the dirPath...
+        // all are indented by the specified leftMargin, with 'X'_width and the 'XY' fill-char to pad each column to its end...
         public static void ThreeColumnWrite(int leftMargin, string col_A, int width_A, char AB, string col_B,
                                             int width_B, char BC, string col_C, bool toConsole, bool toLog)
         {
@@ -886,7 +886,7 @@ namespace ConsLib
                         col_B.PadRight(colWidth[1], colChar[1]) +  col_C.PadRight(colWidth[2], colChar[2]) + col_D, 
                         toConsole, toLog);
         }
-        // all indented by specified dirPath, with all three widths of: A, B, & C, and their fill chars...
+        // all indented by the specified leftMargin, with all three widths of: A, B, & C, and their fill chars...
         public static void FourColumnWrite(int leftMargin, string col_A, int width_A, char AB, string col_B, int width_B, 
                       char BC, string col_C, int width_C, char CD, string col_D, bool toConsole, bool toLog)
         {
@@ -904,7 +904,7 @@ namespace ConsLib
                         col_B.PadRight(colWidth[1], colChar[1]) +  col_C.PadRight(colWidth[2], colChar[2]) +
                         col_D.PadRight(colWidth[3], colChar[3]) + col_E, toConsole, toLog);
         }
-        // all indented by specified dirPath, with all three widths of: A, B, C, & D, and their fill characters...
+        // all indented by the specified leftMargin, with all four widths of: A, B, C, & D, and their fill characters...
         public static void FiveColumnWrite(int leftMargin, string col_A, int width_A, char AB, string col_B,
                                            int width_B, char BC, string col_C, int width_C, char CD, string col_D,
                                            int width_D, char DE, string col_E, bool toConsole, bool toLog)
@@ -1055,7 +1055,7 @@ namespace ConsLib
         }
 
         /// <summary>
-        /// Puts the stored Cns_CmdLnHelp string values on the console and in the log-file
+        /// Puts the stored Cns.CmdLnHelp string values on the console and in the log-file
         /// </summary>
         public static void ShowCmdLineHelp()
         {
@@ -1225,7 +1225,7 @@ namespace ConsLib
         /// <summary>
         /// Checks for existence of a directory by name, and if not present created it... carries out user specs.
         /// </summary>
-        /// <param name="path">folder dirPath to either check or create</param>
+        /// <param name="path">folder path to either check or create</param>
         /// <param name="description">if folder cannot be created, report "Could not create the 'description' folder"</param>
         /// <param name="deleteFiles">if true, then delete all files found within the folder</param>
         /// <param name="deleteSubfolders">if true then also delete all subfolders in the specified folder</param>
@@ -1378,7 +1378,7 @@ namespace ConsLib
                     sVal = Environment.GetEnvironmentVariable(vName, EnvironmentVariableTarget.User );
                     // defVal is returned exactly as given, without the backslash that found values
                     // get.
-                    if (sVal == null) return defVal; // none of the env. paths exist (such as TMP€)
+                    if (sVal == null) return defVal; // none of the env. paths exist (such as TMP)
                 }
             }
             // A found value always ends with a backslash, so file names can be appended directly.
@@ -1400,7 +1400,7 @@ namespace ConsLib
                 sVal = Environment.GetEnvironmentVariable(vName, EnvironmentVariableTarget.Machine);
                 if (sVal == null) {
                     sVal = Environment.GetEnvironmentVariable(vName, EnvironmentVariableTarget.User);
-                    if (sVal == null) return defVal; // none of the env. paths exist (such as TMP€)
+                    if (sVal == null) return defVal; // none of the env. paths exist (such as TMP)
                 }
             }
             return sVal;
@@ -1409,7 +1409,7 @@ namespace ConsLib
         /// <summary>
         /// Assures that a string path ends with a backslash
         /// </summary>
-        /// <param name="path">a file dirPath, modified to end with a backslash if needed</param>
+        /// <param name="path">a file path, modified to end with a backslash if needed</param>
         public static void endPathWithBackslash(ref string path)
         {
             // The path is changed in place. An empty string becomes a single backslash, and a null
